@@ -22,7 +22,7 @@ namespace CALSANOR.PocketBalance
 			Size = new System.Drawing.Size(240, 128);
 			this.Font = new System.Drawing.Font(Font.Name, 8f, Font.Style);
 
-			myColumns =
+			Columns =
 				new CALSANOR.PocketControls.ListColumn[] {
 													new ListColumn("Last", "LastOccurred",
 													new ConvertEventHandler(DateFormat), 60, HorizontalAlignment.Left),

@@ -174,7 +174,7 @@ namespace CALSANOR.PocketBalance
 
         private decimal GetGraphAmount(decimal amount)
         {
-            if (account.Type == AccountType.CreditCard) return -amount;
+            if (account.Type == AccountType.Credit) return -amount;
             return amount;
         }
 

@@ -231,13 +231,14 @@ namespace CALSANOR.PocketBalance
 		{
 			switch(transaction.Type)
 			{
-				case TransactionType.RECURRING:
+				case TransactionType.Recurring:
 					return Color.SteelBlue;
-				case TransactionType.REALIZED:
+				case TransactionType.Balance:
 					return Color.Silver;
-				case TransactionType.ACCOUNT:
+				case TransactionType.Transfer:
+				case TransactionType.Link:
 					return Color.SeaGreen;
-				case TransactionType.PROJECTED:
+				case TransactionType.Payment:
 					return Color.Salmon;
 				default:
 					return Color.Red;

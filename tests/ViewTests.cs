@@ -1,0 +1,153 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using CALSANOR.BankBalance;
+using CALSANOR.PocketBalance;
+using CALSANOR.PocketGraph;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class ViewTests
+{
+	public static T Find<T>(Control parent) where T : Control
+	{
+		foreach (Control c in parent.Controls)
+		{
+			if (c is T) return (T) c;
+			T found = Find<T>(c);
+			if (found != null) return found;
+		}
+		return null;
+	}
+
+	public static AccountViewDetail Detail(AccountGroup group, string id)
+	{
+		AccountViewDetail detail = new AccountViewDetail();
+		detail.Size = new Size(240, 243);
+		detail.Account = group.GetAccount(id);
+		detail.DataBind();
+		return detail;
+	}
+
+	public static Bitmap Paint(Control control)
+	{
+		Bitmap bitmap = new Bitmap(control.Width, control.Height);
+		control.DrawToBitmap(bitmap, new Rectangle(0, 0, control.Width, control.Height));
+		return bitmap;
+	}
+
+	[Fact]
+	public void StartShowsTheAccountChosenInTheAccountBox()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+		Directory.CreateDirectory(folder);
+		string before = Environment.CurrentDirectory;
+		Environment.CurrentDirectory = folder;
+		try
+		{
+			AccountView view = new AccountView(DateTime.Now);
+			view.Show();
+			ComboBox box = Find<ComboBox>(view);
+			DateTime timeout = DateTime.Now.AddSeconds(30);
+			while (!box.Enabled && DateTime.Now < timeout)
+			{
+				Application.DoEvents();
+			}
+			Assert.True(File.Exists("BankBalData.xml"));
+
+			box.SelectedIndex = box.FindStringExact("Savings account");
+			Application.DoEvents();
+			AccountViewDetail shown = null;
+			foreach (Control panel in view.Controls)
+				foreach (Control c in panel.Controls)
+					if (c is AccountViewDetail && c.Visible) shown = (AccountViewDetail) c;
+			Assert.Equal("savings", shown.Account.ID);
+			foreach (DataRowView row in (DataView) Find<TransactionList>(shown).DataSource)
+			{
+				Assert.Equal("savings", row["accountID"]);
+			}
+			view.Close();
+		}
+		finally
+		{
+			Environment.CurrentDirectory = before;
+		}
+	}
+
+	[Fact]
+	public void TransactionListShowsRowsColouredByTypeWithAScrollBar()
+	{
+		AccountGroup group = BankBalanceTests.Sample();
+		TransactionList list = Find<TransactionList>(Detail(group, "current"));
+		VScrollBar bar = Find<VScrollBar>(list);
+		bar.Value = 0;
+		Bitmap bitmap = Paint(list);
+		DataView view = (DataView) list.DataSource;
+		Assert.Equal(view.Count - 1, bar.Maximum);
+		Assert.Equal(new[] { "Date", "Name", "Balance" }, Array.ConvertAll(list.Columns, c => c.DisplayMember));
+
+		Color[] colours = { Color.Silver, Color.Salmon, Color.SteelBlue, Color.SeaGreen, Color.Red };
+		TransactionType[] types = { TransactionType.Balance, TransactionType.Payment, TransactionType.Recurring, TransactionType.Transfer };
+		for (int i = 0; i < 4; i++)
+		{
+			Transaction t = new Transaction(list.Account, view[i]);
+			Assert.Equal(colours[Array.IndexOf(types, t.Type)], NearestInk(bitmap, new Rectangle(62, i * list.RowHeight, 90, list.RowHeight), colours));
+		}
+	}
+
+	static Color NearestInk(Bitmap bitmap, Rectangle band, Color[] colours)
+	{
+		Color background = bitmap.GetPixel(bitmap.Width - 1, bitmap.Height - 1), ink = background;
+		for (int x = band.Left; x < band.Right; x++)
+			for (int y = band.Top; y < band.Bottom; y++)
+				if (Distance(bitmap.GetPixel(x, y), background) > Distance(ink, background)) ink = bitmap.GetPixel(x, y);
+		Color nearest = colours[0];
+		foreach (Color c in colours)
+			if (Distance(ink, c) < Distance(ink, nearest)) nearest = c;
+		return nearest;
+	}
+
+	static int Distance(Color a, Color b)
+	{
+		return Math.Abs(a.R - b.R) + Math.Abs(a.G - b.G) + Math.Abs(a.B - b.B);
+	}
+
+	[Fact]
+	public void GraphScrollsItsWindowAndClickingAPointSelectsItsTransaction()
+	{
+		AccountGroup group = BankBalanceTests.Sample();
+		AccountViewDetail detail = Detail(group, "current");
+		Graph graph = Find<Graph>(detail);
+		TransactionList list = Find<TransactionList>(detail);
+		float start = graph.XAxis.Range.Min;
+		Find<HScrollBar>(detail).Value = 0;
+		Assert.Equal(start - 60, graph.XAxis.Range.Min);
+
+		Paint(graph);
+		CALSANOR.PocketGraph.Point point = null;
+		foreach (CALSANOR.PocketGraph.Point p in graph.Scaled[0].Points)
+			if (p.Tag != null) point = p;
+		Assert.NotEqual(((DataRowView) point.Tag)["id"], ((DataView) list.DataSource)[list.SelectedIndex]["id"]);
+		MethodInfo mouseUp = typeof(Graph).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance);
+		mouseUp.Invoke(graph, new object[] { new MouseEventArgs(MouseButtons.Left, 1, (int) Math.Round(point.X * (graph.Width - 1)), (int) Math.Round((1 - point.Y) * (graph.Height - 1)), 0) });
+		Assert.Equal(((DataRowView) point.Tag)["id"], ((DataView) list.DataSource)[list.SelectedIndex]["id"]);
+	}
+
+	[Fact]
+	public void GraphDrawsCreditNegatedOnTheAccountsOwnScale()
+	{
+		AccountGroup group = BankBalanceTests.Sample();
+		DataRowView savings = group.GetAccount("savings").Transactions[0].Row.GetParentRow("Account_Transaction").Table.DefaultView.FindRows("savings")[0];
+		savings["type"] = "Credit";
+		savings["minBalance"] = -2000m;
+		Graph graph = Find<Graph>(Detail(group, "savings"));
+		foreach (CALSANOR.PocketGraph.Point p in graph.DataSource[0].Points)
+			if (p.Tag != null) Assert.Equal(-Convert.ToSingle(((DataRowView) p.Tag)["Balance"]), p.Y);
+		Assert.Equal(-2000f, graph.YAxis.Range.Min);
+		Assert.Equal(0f, graph.YAxis.Range.Max);
+	}
+}
