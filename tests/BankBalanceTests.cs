@@ -84,4 +84,81 @@ public class BankBalanceTests
 			Assert.Equal(expected[i], recurring.NextOccurs(last));
 		}
 	}
+
+	static DataRowView AddRecurring(AccountGroup group, string id, string type, DateTime start)
+	{
+		DataRowView row = group.GetAccount("current").Recurring.AddNew();
+		row["id"] = id;
+		row["Name"] = id;
+		row["type"] = type;
+		row["Amount"] = -20m;
+		row["interval"] = 1;
+		row["unit"] = "Week";
+		row["Start"] = start;
+		row["transferAccount"] = "savings";
+		row.EndEdit();
+		return row;
+	}
+
+	static DataView Generated(AccountGroup group, string account, string filter)
+	{
+		DataView view = group.GetAccount(account).Transactions;
+		view.RowFilter = filter;
+		return view;
+	}
+
+	[Fact]
+	public void RecurringTransferMovesItsAmountIntoTheTransferAccount()
+	{
+		AccountGroup group = Sample();
+		DataView from = Generated(group, "current", "recurringID='r2'");
+		DataView to = Generated(group, "savings", "type='Link'");
+		Assert.True(to.Count > 0);
+		Assert.Equal(from.Count, to.Count);
+		foreach (DataRowView row in from) Assert.Equal(-100m, group.GetTransaction(row).Amount);
+		foreach (DataRowView row in to) Assert.Equal(100m, group.GetTransaction(row).Amount);
+		Assert.Equal(500m + 100m * to.Count, group.GetAccount("savings").GetBalance(DateTime.Now.AddYears(1)));
+	}
+
+	[Fact]
+	public void TransferBalanceTakesItsPercentOfTheOtherItemsBalanceWithItsMinimum()
+	{
+		AccountGroup group = Sample();
+		DataRowView item = AddRecurring(group, "sweep", "TransferBalance", new DateTime(2026, 2, 26));
+		item["unit"] = "Month";
+		item["balanceRecurringID"] = "r1";
+		item["percent"] = 10m;
+		item["minimum"] = 100000m;
+		group.OnChanged(true);
+		DataRowView first = Generated(group, "current", "recurringID='sweep'")[0];
+		Transaction sweep = group.GetTransaction(first);
+		Transaction salary = group.GetTransaction(Generated(group, "current", "recurringID='r1' AND Date=#2026-02-25#")[0]);
+		Assert.Equal((decimal) salary.Balance / 10, sweep.Amount);
+		Assert.Equal(-sweep.Amount, Generated(group, "savings", "LinkedTransaction='" + first["id"] + "'")[0]["Amount"]);
+
+		item["minimum"] = 50m;
+		Assert.Equal(50m, sweep.Amount);
+	}
+
+	[Fact]
+	public void RecurringStopsAtItsEndDate()
+	{
+		AccountGroup group = Sample();
+		DataRowView item = AddRecurring(group, "gym", "Payment", new DateTime(2026, 3, 2));
+		item["End"] = new DateTime(2026, 3, 31);
+		group.OnChanged(true);
+		DataView generated = Generated(group, "current", "recurringID='gym'");
+		Assert.Equal(5, generated.Count);
+		Assert.Equal(new DateTime(2026, 3, 30), generated[4]["Date"]);
+	}
+
+	[Fact]
+	public void RecurringOnAWeekendMovesByItsHolidayAdjustment()
+	{
+		AccountGroup group = Sample();
+		DataRowView item = AddRecurring(group, "club", "Payment", new DateTime(2026, 3, 7));
+		item["holidayAdjust"] = 1;
+		group.OnChanged(true);
+		Assert.Equal(new DateTime(2026, 3, 9), Generated(group, "current", "recurringID='club'")[0]["Date"]);
+	}
 }

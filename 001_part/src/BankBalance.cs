@@ -88,7 +88,7 @@ namespace CALSANOR.BankBalance
 			return next.Date;
 		}
 		public decimal GetAmount(DateTime date) {
-			if (Type == RecurringType.Payment) {
+			if (Type == RecurringType.Payment || Type == RecurringType.Transfer) {
 				return Amount;
 			}
 			else if (Type == RecurringType.TransferBalance) {
@@ -478,7 +478,7 @@ namespace CALSANOR.BankBalance
 				foreach (DataRowView row2 in acct.Recurring) {
 					Recurring recur = new Recurring(acct, row2);
 					object next = recur.NextOccurs();
-					while (next is DateTime && (DateTime) next <= end) {
+					while (next is DateTime && (DateTime) next <= end && !(recur.End is DateTime && (DateTime) next > (DateTime) recur.End)) {
 						DateTime adjusted = recur.HolidayAdjust((DateTime) next);
 						recur.AddTransaction(adjusted);
 						next = recur.NextOccurs((DateTime) next);
