@@ -40,42 +40,45 @@ public class ViewTests
 		return bitmap;
 	}
 
-	[Fact]
-	public void StartShowsTheAccountChosenInTheAccountBox()
+	public static AccountView Start()
 	{
 		string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 		Directory.CreateDirectory(folder);
-		string before = Environment.CurrentDirectory;
 		Environment.CurrentDirectory = folder;
-		try
+		AccountView view = new AccountView(DateTime.Now);
+		view.Show();
+		ComboBox box = Find<ComboBox>(view);
+		DateTime timeout = DateTime.Now.AddSeconds(30);
+		while (!box.Enabled && DateTime.Now < timeout)
 		{
-			AccountView view = new AccountView(DateTime.Now);
-			view.Show();
-			ComboBox box = Find<ComboBox>(view);
-			DateTime timeout = DateTime.Now.AddSeconds(30);
-			while (!box.Enabled && DateTime.Now < timeout)
-			{
-				Application.DoEvents();
-			}
-			Assert.True(File.Exists("BankBalData.xml"));
-
-			box.SelectedIndex = box.FindStringExact("Savings account");
 			Application.DoEvents();
-			AccountViewDetail shown = null;
-			foreach (Control panel in view.Controls)
-				foreach (Control c in panel.Controls)
-					if (c is AccountViewDetail && c.Visible) shown = (AccountViewDetail) c;
-			Assert.Equal("savings", shown.Account.ID);
-			foreach (DataRowView row in (DataView) Find<TransactionList>(shown).DataSource)
-			{
-				Assert.Equal("savings", row["accountID"]);
-			}
-			view.Close();
 		}
-		finally
+		return view;
+	}
+
+	public static AccountViewDetail Shown(AccountView view)
+	{
+		foreach (Control panel in view.Controls)
+			foreach (Control c in panel.Controls)
+				if (c is AccountViewDetail && c.Visible) return (AccountViewDetail) c;
+		return null;
+	}
+
+	[Fact]
+	public void StartShowsTheAccountChosenInTheAccountBox()
+	{
+		AccountView view = Start();
+		Assert.True(File.Exists("BankBalData.xml"));
+
+		ComboBox box = Find<ComboBox>(view);
+		box.SelectedIndex = box.FindStringExact("Savings account");
+		Application.DoEvents();
+		Assert.Equal("savings", Shown(view).Account.ID);
+		foreach (DataRowView row in (DataView) Find<TransactionList>(Shown(view)).DataSource)
 		{
-			Environment.CurrentDirectory = before;
+			Assert.Equal("savings", row["accountID"]);
 		}
+		view.Close();
 	}
 
 	[Fact]

@@ -88,6 +88,7 @@ namespace CALSANOR.PocketBalance
 		private System.Windows.Forms.MainMenu menu;
 		private System.Windows.Forms.MenuItem editMenu;
 		private System.Windows.Forms.MenuItem deleteMenu;
+		private System.Windows.Forms.MenuItem okMenu;
 		private System.Windows.Forms.MenuItem menuItem3;
 		private System.Windows.Forms.MenuItem cancelMenu;
 
@@ -111,6 +112,7 @@ namespace CALSANOR.PocketBalance
 			this.label5 = new System.Windows.Forms.Label();
 			this.input = new Microsoft.WindowsCE.Forms.InputPanel();
 			this.menu = new System.Windows.Forms.MainMenu();
+			this.okMenu = new System.Windows.Forms.MenuItem();
 			this.editMenu = new System.Windows.Forms.MenuItem();
 			this.deleteMenu = new System.Windows.Forms.MenuItem();
 			this.menuItem3 = new System.Windows.Forms.MenuItem();
@@ -199,7 +201,13 @@ namespace CALSANOR.PocketBalance
 			// 
 			// menu
 			// 
+			this.menu.MenuItems.Add(this.okMenu);
 			this.menu.MenuItems.Add(this.editMenu);
+			// 
+			// okMenu
+			// 
+			this.okMenu.Text = "OK";
+			this.okMenu.Click += new System.EventHandler(okMenu_Click);
 			// 
 			// editMenu
 			// 
@@ -219,6 +227,7 @@ namespace CALSANOR.PocketBalance
 			this.type.Location = new System.Drawing.Point(84, 4);
 			this.type.Size = new System.Drawing.Size(148, 21);
 			this.type.ValueMember = "Value";
+			this.type.SelectedValueChanged += new System.EventHandler(this.type_SelectedValueChanged);
 			// 
 			// label7
 			// 
@@ -230,7 +239,7 @@ namespace CALSANOR.PocketBalance
 			// advancedButton
 			// 
 			this.advancedButton.Location = new System.Drawing.Point(144, 148);
-			this.advancedButton.Size = new System.Drawing.Size(88, 20);
+			this.advancedButton.Size = new System.Drawing.Size(88, 22);
 			this.advancedButton.Text = "Advanced...";
 			this.advancedButton.Click += new System.EventHandler(this.advancedButton_Click);
 			// 
@@ -325,6 +334,12 @@ namespace CALSANOR.PocketBalance
 			}
 		}
 
+
+		private void okMenu_Click(object sender, EventArgs e)
+		{
+			DialogResult = DialogResult.OK;
+			Close();
+		}
 
 		private void cancelMenu_Click(object sender, EventArgs e)
 		{

@@ -19,6 +19,7 @@ namespace CALSANOR.PocketBalance
 		private System.Windows.Forms.ComboBox type;
 		private Microsoft.WindowsCE.Forms.InputPanel input;
 		private System.Windows.Forms.MainMenu menu;
+		private System.Windows.Forms.MenuItem okMenu;
 		private System.Windows.Forms.MenuItem menuItem3;
 		private System.Windows.Forms.MenuItem itemMenu;
 		private System.Windows.Forms.MenuItem deleteMenu;
@@ -81,6 +82,7 @@ namespace CALSANOR.PocketBalance
 			this.type = new System.Windows.Forms.ComboBox();
 			this.input = new Microsoft.WindowsCE.Forms.InputPanel();
 			this.menu = new System.Windows.Forms.MainMenu();
+			this.okMenu = new System.Windows.Forms.MenuItem();
 			this.itemMenu = new System.Windows.Forms.MenuItem();
 			this.deleteMenu = new System.Windows.Forms.MenuItem();
 			this.menuItem3 = new System.Windows.Forms.MenuItem();
@@ -165,7 +167,13 @@ namespace CALSANOR.PocketBalance
 			// 
 			// menu
 			// 
+			this.menu.MenuItems.Add(this.okMenu);
 			this.menu.MenuItems.Add(this.itemMenu);
+			// 
+			// okMenu
+			// 
+			this.okMenu.Text = "OK";
+			this.okMenu.Click += new System.EventHandler(this.okMenu_Click);
 			// 
 			// itemMenu
 			// 
@@ -288,6 +296,12 @@ namespace CALSANOR.PocketBalance
 			{
 				input.Enabled = false;
 			}
+		}
+
+		private void okMenu_Click(object sender, EventArgs e)
+		{
+			DialogResult = DialogResult.OK;
+			Close();
 		}
 
 		private void cancelMenu_Click(object sender, EventArgs e)

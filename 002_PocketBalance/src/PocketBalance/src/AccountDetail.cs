@@ -17,6 +17,7 @@ namespace CALSANOR.PocketBalance
 		private System.Windows.Forms.Label label3;
 		private Microsoft.WindowsCE.Forms.InputPanel input;
 		private System.Windows.Forms.MainMenu menu;
+		private System.Windows.Forms.MenuItem okMenu;
 		private System.Windows.Forms.MenuItem menuItem3;
 		private System.Windows.Forms.MenuItem itemMenu;
 		private System.Windows.Forms.MenuItem deleteMenu;
@@ -82,6 +83,7 @@ namespace CALSANOR.PocketBalance
 			this.type = new System.Windows.Forms.ComboBox();
 			this.input = new Microsoft.WindowsCE.Forms.InputPanel();
 			this.menu = new System.Windows.Forms.MainMenu();
+			this.okMenu = new System.Windows.Forms.MenuItem();
 			this.itemMenu = new System.Windows.Forms.MenuItem();
 			this.deleteMenu = new System.Windows.Forms.MenuItem();
 			this.menuItem3 = new System.Windows.Forms.MenuItem();
@@ -159,7 +161,13 @@ namespace CALSANOR.PocketBalance
 			// 
 			// menu
 			// 
+			this.menu.MenuItems.Add(this.okMenu);
 			this.menu.MenuItems.Add(this.itemMenu);
+			// 
+			// okMenu
+			// 
+			this.okMenu.Text = "OK";
+			this.okMenu.Click += new EventHandler(okMenu_Click);
 			// 
 			// itemMenu
 			// 
@@ -297,11 +305,17 @@ namespace CALSANOR.PocketBalance
 			}
 		}
 
+		private void okMenu_Click(object sender, EventArgs e)
+		{
+			DialogResult = DialogResult.OK;
+			Close();
+		}
+
 		private void cancelMenu_Click(object sender, EventArgs e)
 		{
+			BindingContext[DataSource].CancelCurrentEdit();
 			DialogResult = DialogResult.Cancel;
 			Close();
-			BindingContext[DataSource].CancelCurrentEdit();
 		}
 
 		private void deleteMenu_Click(object sender, EventArgs e)

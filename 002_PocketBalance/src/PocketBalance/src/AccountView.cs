@@ -301,7 +301,7 @@ namespace CALSANOR.PocketBalance
 		private void AccountPositionChanged(object sender, EventArgs e)
 		{
 			DataRowView r = (DataRowView) BindingContext[accountList.DataSource].Current;
-			if (account == null || account.ID != (string) r["id"])
+			if (r["id"] is string && (account == null || account.ID != (string) r["id"]))
 			{
 				if (account != null)
 				{

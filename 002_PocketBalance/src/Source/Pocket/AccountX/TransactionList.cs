@@ -125,7 +125,7 @@ namespace CALSANOR.PocketBalance
 		{
 			BindingManagerBase manager = DetailForm.BindingContext[DataSource];
 			
-			DataRowView oldRow = manager.Current as DataRowView;
+			DataRowView oldRow = manager.Count > 0 ? manager.Current as DataRowView : null;
 			
 			DetailForm.BindingContext[DataSource].AddNew();
 

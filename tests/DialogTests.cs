@@ -1,0 +1,247 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using CALSANOR.BankBalance;
+using CALSANOR.PocketBalance;
+using CALSANOR.PocketControls;
+using Xunit;
+
+public class DialogTests
+{
+	// Answers the next dialog of type T that the program shows, as a user would.
+	internal static EventHandler Answer<T>(Action<T> answer) where T : Form
+	{
+		EventHandler idle = null;
+		idle = delegate
+		{
+			foreach (Form f in Application.OpenForms)
+			{
+				if (f is T && f.Visible)
+				{
+					Application.Idle -= idle;
+					answer((T) f);
+					return;
+				}
+			}
+		};
+		Application.Idle += idle;
+		return idle;
+	}
+
+	// Answers the program's message boxes with OK, keeping what they said.
+	static EventHandler AnswerMessages(System.Collections.Generic.List<string> said)
+	{
+		EventHandler idle = delegate
+		{
+			foreach (Form f in Application.OpenForms)
+			{
+				if (f.GetType().Name == "MessageBoxForm" && f.Visible)
+				{
+					foreach (FieldInfo field in f.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+						if (field.FieldType == typeof(string)) said.Add((string) field.GetValue(f));
+					f.Close();
+					return;
+				}
+			}
+		};
+		Application.Idle += idle;
+		return idle;
+	}
+
+	static Control Bound(Form form, string field)
+	{
+		foreach (Control c in form.Controls)
+			foreach (Binding b in c.DataBindings)
+				if (string.Compare(b.BindingMemberInfo.BindingField, field, true) == 0) return c;
+		return null;
+	}
+
+	// Types into the field's box as a user would: focus moves there first.
+	static void Type(Form form, string field, string text)
+	{
+		Control box = Bound(form, field);
+		box.Focus();
+		if (box is ComboBox) ((ComboBox) box).SelectedValue = text;
+		else box.Text = text;
+	}
+
+	// Clicks the menu item; a dialog that lacks it is cancelled.
+	internal static void Menu(Form form, string top, string item)
+	{
+		foreach (MenuItem m in form.Menu.MenuItems)
+		{
+			if (m.Text != top) continue;
+			if (item == null)
+			{
+				m.PerformClick();
+				return;
+			}
+			foreach (MenuItem i in m.MenuItems)
+			{
+				if (i.Text == item)
+				{
+					i.PerformClick();
+					return;
+				}
+			}
+		}
+		form.DialogResult = DialogResult.Cancel;
+	}
+
+	internal static void Mouse(Control control, string method, MouseButtons button, int y)
+	{
+		typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new MouseEventArgs(button, 1, 10, y, 0) });
+	}
+
+	internal static DataTable Saved()
+	{
+		AccountGroup saved = new AccountGroup();
+		saved.ReadXml("BankBalData.xml");
+		return saved.Tables["Transaction"];
+	}
+
+	static DataRow SavedTransaction(string name)
+	{
+		DataRow[] rows = Saved().Select("Name='" + name + "'");
+		return rows.Length > 0 ? rows[0] : null;
+	}
+
+	[Fact]
+	public void NewTransactionIsAddedRecalculatedAndSaved()
+	{
+		AccountView view = ViewTests.Start();
+		DateTime date = DateTime.Now.Date.AddDays(2);
+		Answer<TransactionDetail>(delegate(TransactionDetail dialog)
+		{
+			Type(dialog, "type", "Payment");
+			Type(dialog, "Date", date.ToShortDateString());
+			Type(dialog, "Name", "Books");
+			Type(dialog, "Amount", "-30");
+			Menu(dialog, "OK", null);
+		});
+		Menu(view, "New", "Transaction");
+
+		DataRow books = SavedTransaction("Books");
+		Assert.Equal(-30m, books["Amount"]);
+		Assert.Equal(date, books["Date"]);
+		Assert.Equal(ViewTests.Shown(view).Account.GetBalance(date) - 30m, books["Balance"]);
+		view.Close();
+	}
+
+	[Fact]
+	public void TappedTransactionIsEditedOnOkAndLeftAsItWasOnCancel()
+	{
+		AccountView view = ViewTests.Start();
+		TransactionList list = ViewTests.Find<TransactionList>(ViewTests.Shown(view));
+		ViewTests.Find<VScrollBar>(list).Value = 0;
+		Answer<TransactionDetail>(delegate(TransactionDetail dialog)
+		{
+			Type(dialog, "Amount", "-55");
+			Menu(dialog, "OK", null);
+		});
+		Mouse(list, "OnMouseDown", MouseButtons.Left, list.RowHeight + 1);
+		Mouse(list, "OnMouseUp", MouseButtons.Left, list.RowHeight + 1);
+		DataRow groceries = SavedTransaction("Groceries");
+		Assert.Equal(-55m, groceries["Amount"]);
+		Assert.Equal(945m, groceries["Balance"]);
+
+		Answer<TransactionDetail>(delegate(TransactionDetail dialog)
+		{
+			Type(dialog, "Name", "Food");
+			Menu(dialog, "Edit", "Cancel");
+		});
+		Mouse(list, "OnMouseDown", MouseButtons.Left, list.RowHeight + 1);
+		Mouse(list, "OnMouseUp", MouseButtons.Left, list.RowHeight + 1);
+		Assert.NotNull(SavedTransaction("Groceries"));
+		Assert.Null(SavedTransaction("Food"));
+		view.Close();
+	}
+
+	[Fact]
+	public void NewRecurringGeneratesItsTransactionsAndDeleteRemovesThem()
+	{
+		AccountView view = ViewTests.Start();
+		DateTime start = DateTime.Now.Date.AddDays(1);
+		bool amountGreyedForTransferBalance = false;
+		Answer<RecurringDetail>(delegate(RecurringDetail dialog)
+		{
+			ComboBox type = (ComboBox) Bound(dialog, "type");
+			type.SelectedValue = "TransferBalance";
+			amountGreyedForTransferBalance = !Bound(dialog, "Amount").Enabled;
+			type.SelectedValue = "Payment";
+			Type(dialog, "Name", "Gym");
+			Type(dialog, "interval", "1");
+			Type(dialog, "unit", "Week");
+			Type(dialog, "Amount", "-20");
+			Type(dialog, "start", start.ToShortDateString());
+			Menu(dialog, "OK", null);
+		});
+		Menu(view, "New", "Recurring");
+		Assert.True(amountGreyedForTransferBalance);
+		DataRow[] gym = Saved().Select("Name='Gym'", "Date");
+		Assert.Equal(5, gym.Length);
+		Assert.Equal(start.AddDays(28), gym[4]["Date"]);
+		Assert.Equal(-20m, gym[0]["Amount"]);
+
+		RecurringList list = ViewTests.Find<RecurringList>(ViewTests.Shown(view));
+		int row = 0;
+		while (((DataView) list.DataSource)[row]["Name"].ToString() != "Gym") row++;
+		Answer<RecurringDetail>(delegate(RecurringDetail dialog) { Menu(dialog, "Edit", "Delete"); });
+		Mouse(list, "OnMouseDown", MouseButtons.Left, row * list.RowHeight + 1);
+		Mouse(list, "OnMouseUp", MouseButtons.Left, row * list.RowHeight + 1);
+		Assert.Empty(Saved().Select("Name='Gym'"));
+		view.Close();
+	}
+
+	[Fact]
+	public void AccountDialogAddsEditsCancelsAndDeletesAnAccount()
+	{
+		AccountView view = ViewTests.Start();
+		System.Collections.Generic.List<string> said = new System.Collections.Generic.List<string>();
+		EventHandler messages = AnswerMessages(said);
+		Answer<AccountDetail>(delegate(AccountDetail dialog)
+		{
+			Type(dialog, "Name", "Visa");
+			Type(dialog, "type", "Credit");
+			Type(dialog, "projectedDays", "10");
+			Type(dialog, "minBalance", "-500");
+			Type(dialog, "maxBalance", "0");
+			Menu(dialog, "OK", null);
+		});
+		Menu(view, "New", "Account");
+		DataRow visa = Saved().DataSet.Tables["Account"].Select("Name='Visa'")[0];
+		Assert.Equal("Credit", visa["type"]);
+		Assert.Equal(-500m, visa["minBalance"]);
+		Assert.Empty(said);
+
+		ComboBox box = ViewTests.Find<ComboBox>(view);
+		box.SelectedIndex = box.FindStringExact("Visa");
+		Application.DoEvents();
+		Answer<AccountDetail>(delegate(AccountDetail dialog)
+		{
+			Type(dialog, "Name", "Amex");
+			Menu(dialog, "Edit", "Cancel");
+		});
+		Menu(view, "Account", "Settings");
+		Assert.Empty(Saved().DataSet.Tables["Account"].Select("Name='Amex'"));
+
+		Answer<AccountDetail>(delegate(AccountDetail dialog)
+		{
+			Type(dialog, "Name", "Visa card");
+			Type(dialog, "minBalance", "12x");
+			Menu(dialog, "OK", null);
+		});
+		Menu(view, "Account", "Settings");
+		Assert.Contains("Please enter a valid amount", said);
+		visa = Saved().DataSet.Tables["Account"].Select("Name='Visa card'")[0];
+		Assert.Equal(-500m, visa["minBalance"]);
+
+		Answer<AccountDetail>(delegate(AccountDetail dialog) { Menu(dialog, "Edit", "Delete"); });
+		Menu(view, "Account", "Settings");
+		Assert.Equal(2, Saved().DataSet.Tables["Account"].Rows.Count);
+		Application.Idle -= messages;
+		view.Close();
+	}
+}
