@@ -492,7 +492,7 @@ namespace CALSANOR.BankBalance
 			int n = 0;
 			for (; n < trans.Count; n++) {
 				Transaction transaction = GetTransaction(trans[n]);
-				if (transaction.HasChanged || transaction.Date >= DateTime.Now.Date) {
+				if (transaction.HasChanged || transaction.Date >= DateTime.Now.Date || Tables["Transaction"].Rows.Count > trans.Count) {
 					break;
 				}
 				object balance = transaction.Balance;

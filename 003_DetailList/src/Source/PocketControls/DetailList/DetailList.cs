@@ -254,6 +254,7 @@ namespace CALSANOR.PocketControls
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            this.lastHover = new Point(e.X, e.Y);
             // if down on a item, make it selected
             if (e.X < this.vScrollBar.Left)
             {
@@ -268,7 +269,7 @@ namespace CALSANOR.PocketControls
         {
             base.OnMouseUp(e);
 
-            if (e.X < this.vScrollBar.Left)
+            if (e.Button == MouseButtons.Left && e.X < this.vScrollBar.Left)
             {
                 OnItemActivate(EventArgs.Empty);
             }
