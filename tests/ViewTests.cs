@@ -74,6 +74,8 @@ public class ViewTests
 		box.SelectedIndex = box.FindStringExact("Savings account");
 		Application.DoEvents();
 		Assert.Equal("savings", Shown(view).Account.ID);
+		HScrollBar graphScroll = Find<HScrollBar>(Shown(view));
+		Assert.True(view.PointToClient(graphScroll.PointToScreen(new System.Drawing.Point(0, graphScroll.Height))).Y <= view.ClientSize.Height);
 		foreach (DataRowView row in (DataView) Find<TransactionList>(Shown(view)).DataSource)
 		{
 			Assert.Equal("savings", row["accountID"]);

@@ -140,6 +140,7 @@ namespace CALSANOR.PocketBalance
 			this.Controls.Add(this.accountLabel);
 			this.Controls.Add(this.accountList);
 			this.Controls.Add(this.detailPanel);
+			this.ClientSize = new System.Drawing.Size(240, 269);
 			this.Menu = this.menu;
 			this.Text = "Accounts";
 			this.Load += new EventHandler(OnLoad);
