@@ -63,8 +63,16 @@ public class DialogTests
 	{
 		Control box = Bound(form, field);
 		box.Focus();
+		Settle();
 		if (box is ComboBox) ((ComboBox) box).SelectedValue = text;
 		else box.Text = text;
+	}
+
+	// Lets the display's focus events arrive, as they do between a user's click and typing.
+	static void Settle()
+	{
+		DateTime until = DateTime.Now.AddMilliseconds(150);
+		while (DateTime.Now < until) Application.DoEvents();
 	}
 
 	// Clicks the menu item; a dialog that lacks it is cancelled.
@@ -176,13 +184,21 @@ public class DialogTests
 			Type(dialog, "unit", "Week");
 			Type(dialog, "Amount", "-20");
 			Type(dialog, "start", start.ToShortDateString());
+			Answer<RecurringAdvanced>(delegate(RecurringAdvanced advanced)
+			{
+				Type(advanced, "end", start.AddDays(20).ToShortDateString());
+				Type(advanced, "minimum", "");
+				advanced.Close();
+				advanced.DialogResult = DialogResult.Cancel;
+			});
+			ViewTests.Find<Button>(dialog).PerformClick();
 			Menu(dialog, "OK", null);
 		});
 		Menu(view, "New", "Recurring");
 		Assert.True(amountGreyedForTransferBalance);
 		DataRow[] gym = Saved().Select("Name='Gym'", "Date");
-		Assert.Equal(5, gym.Length);
-		Assert.Equal(start.AddDays(28), gym[4]["Date"]);
+		Assert.Equal(3, gym.Length);
+		Assert.Equal(start.AddDays(14), gym[2]["Date"]);
 		Assert.Equal(-20m, gym[0]["Amount"]);
 
 		RecurringList list = ViewTests.Find<RecurringList>(ViewTests.Shown(view));

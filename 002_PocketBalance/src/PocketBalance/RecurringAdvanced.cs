@@ -53,7 +53,7 @@ namespace CALSANOR.PocketBalance
                 transferRecurring.DataBindings.Add("SelectedValue", value, "balanceRecurringID");
 
                 percentage.DataBindings.Clear();
-                percentage.DataBindings.Add("Text", value, "percent");
+                percentage.DataBindings.Add("Text", value, "percent").Parse += new ConvertEventHandler( AmountParse );
 
                 minimum.DataBindings.Clear();
                 minimum.DataBindings.Add(BindAmount("Text", value, "minimum"));
@@ -189,7 +189,7 @@ namespace CALSANOR.PocketBalance
 
         private void AmountParse(object sender, ConvertEventArgs e)
         {
-            if( e.Value is string ) e.Value = Decimal.Parse((string)e.Value, NumberStyles.Currency );
+            if( e.Value is string ) e.Value = ((string)e.Value).Length == 0 ? (object)DBNull.Value : Decimal.Parse((string)e.Value, NumberStyles.Currency );
         }
 
         private void DateFormat(object sender, ConvertEventArgs e)
@@ -199,7 +199,7 @@ namespace CALSANOR.PocketBalance
 
         private void DateParse(object sender, ConvertEventArgs e)
         {
-            if( e.Value is string ) e.Value = DateTime.Parse((string)e.Value).Date;
+            if( e.Value is string ) e.Value = ((string)e.Value).Length == 0 ? (object)DBNull.Value : DateTime.Parse((string)e.Value).Date;
         }
     }
 }
