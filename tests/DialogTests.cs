@@ -135,6 +135,26 @@ public class DialogTests
 		Assert.Equal(-30m, books["Amount"]);
 		Assert.Equal(date, books["Date"]);
 		Assert.Equal(ViewTests.Shown(view).Account.GetBalance(date) - 30m, books["Balance"]);
+
+		System.Collections.Generic.List<string> said = new System.Collections.Generic.List<string>();
+		EventHandler messages = AnswerMessages(said);
+		Answer<TransactionDetail>(delegate(TransactionDetail dialog)
+		{
+			Type(dialog, "type", "Balance");
+			Type(dialog, "Date", date.ToShortDateString());
+			Type(dialog, "Name", "Count");
+			Type(dialog, "Balance", "2000");
+			Menu(dialog, "OK", null);
+		});
+		Menu(view, "New", "Transaction");
+		Application.Idle -= messages;
+		DataRow count = SavedTransaction("Count");
+		DataView rows = ViewTests.Shown(view).Account.Transactions;
+		int i = 0;
+		while (!rows[i]["id"].Equals(count["id"])) i++;
+		Assert.Equal(2000m, count["Balance"]);
+		Assert.Equal(2000m - (decimal) rows[i - 1]["Balance"], count["Amount"]);
+		Assert.Empty(said);
 		view.Close();
 	}
 
@@ -223,13 +243,14 @@ public class DialogTests
 			Type(dialog, "type", "Credit");
 			Type(dialog, "projectedDays", "10");
 			Type(dialog, "minBalance", "-500");
-			Type(dialog, "maxBalance", "0");
+			Type(dialog, "maxBalance", "");
 			Menu(dialog, "OK", null);
 		});
 		Menu(view, "New", "Account");
 		DataRow visa = Saved().DataSet.Tables["Account"].Select("Name='Visa'")[0];
 		Assert.Equal("Credit", visa["type"]);
 		Assert.Equal(-500m, visa["minBalance"]);
+		Assert.Equal(DBNull.Value, visa["maxBalance"]);
 		Assert.Empty(said);
 
 		ComboBox box = ViewTests.Find<ComboBox>(view);

@@ -258,7 +258,7 @@ namespace CALSANOR.PocketBalance
 			{
 				if (e.Value is string)
 				{
-					e.Value = decimal.Parse((string) e.Value, System.Globalization.NumberStyles.Currency);
+					e.Value = ((string) e.Value).Length == 0 ? (object) DBNull.Value : decimal.Parse((string) e.Value, System.Globalization.NumberStyles.Currency);
 				}
 			}
 			catch (Exception)
