@@ -116,20 +116,33 @@ public class DialogTests
 		return rows.Length > 0 ? rows[0] : null;
 	}
 
+	// New > Transaction, answered with the type, date, name and the amount or balance box.
+	static void AddTransaction(AccountView view, string type, DateTime date, string name, string field, string value)
+	{
+		Answer<TransactionDetail>(delegate(TransactionDetail dialog)
+		{
+			Type(dialog, "type", type);
+			Type(dialog, "Date", date.ToShortDateString());
+			Type(dialog, "Name", name);
+			Type(dialog, field, value);
+			Menu(dialog, "OK", null);
+		});
+		Menu(view, "New", "Transaction");
+	}
+
+	// Taps a row of the list, as the stylus or the left button does.
+	static void Tap(DetailList list, int row)
+	{
+		Mouse(list, "OnMouseDown", MouseButtons.Left, row * list.RowHeight + 1);
+		Mouse(list, "OnMouseUp", MouseButtons.Left, row * list.RowHeight + 1);
+	}
+
 	[Fact]
 	public void NewTransactionIsAddedRecalculatedAndSaved()
 	{
 		AccountView view = ViewTests.Start();
 		DateTime date = DateTime.Now.Date.AddDays(2);
-		Answer<TransactionDetail>(delegate(TransactionDetail dialog)
-		{
-			Type(dialog, "type", "Payment");
-			Type(dialog, "Date", date.ToShortDateString());
-			Type(dialog, "Name", "Books");
-			Type(dialog, "Amount", "-30");
-			Menu(dialog, "OK", null);
-		});
-		Menu(view, "New", "Transaction");
+		AddTransaction(view, "Payment", date, "Books", "Amount", "-30");
 
 		DataRow books = SavedTransaction("Books");
 		Assert.Equal(-30m, books["Amount"]);
@@ -138,15 +151,7 @@ public class DialogTests
 
 		System.Collections.Generic.List<string> said = new System.Collections.Generic.List<string>();
 		EventHandler messages = AnswerMessages(said);
-		Answer<TransactionDetail>(delegate(TransactionDetail dialog)
-		{
-			Type(dialog, "type", "Balance");
-			Type(dialog, "Date", date.ToShortDateString());
-			Type(dialog, "Name", "Count");
-			Type(dialog, "Balance", "2000");
-			Menu(dialog, "OK", null);
-		});
-		Menu(view, "New", "Transaction");
+		AddTransaction(view, "Balance", date, "Count", "Balance", "2000");
 		Application.Idle -= messages;
 		DataRow count = SavedTransaction("Count");
 		DataView rows = ViewTests.Shown(view).Account.Transactions;
@@ -169,8 +174,7 @@ public class DialogTests
 			Type(dialog, "Amount", "-55");
 			Menu(dialog, "OK", null);
 		});
-		Mouse(list, "OnMouseDown", MouseButtons.Left, list.RowHeight + 1);
-		Mouse(list, "OnMouseUp", MouseButtons.Left, list.RowHeight + 1);
+		Tap(list, 1);
 		DataRow groceries = SavedTransaction("Groceries");
 		Assert.Equal(-55m, groceries["Amount"]);
 		Assert.Equal(945m, groceries["Balance"]);
@@ -180,8 +184,7 @@ public class DialogTests
 			Type(dialog, "Name", "Food");
 			Menu(dialog, "Edit", "Cancel");
 		});
-		Mouse(list, "OnMouseDown", MouseButtons.Left, list.RowHeight + 1);
-		Mouse(list, "OnMouseUp", MouseButtons.Left, list.RowHeight + 1);
+		Tap(list, 1);
 		Assert.NotNull(SavedTransaction("Groceries"));
 		Assert.Null(SavedTransaction("Food"));
 		view.Close();
@@ -225,8 +228,7 @@ public class DialogTests
 		int row = 0;
 		while (((DataView) list.DataSource)[row]["Name"].ToString() != "Gym") row++;
 		Answer<RecurringDetail>(delegate(RecurringDetail dialog) { Menu(dialog, "Edit", "Delete"); });
-		Mouse(list, "OnMouseDown", MouseButtons.Left, row * list.RowHeight + 1);
-		Mouse(list, "OnMouseUp", MouseButtons.Left, row * list.RowHeight + 1);
+		Tap(list, row);
 		Assert.Empty(Saved().Select("Name='Gym'"));
 		view.Close();
 	}
