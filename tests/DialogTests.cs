@@ -182,10 +182,11 @@ public class DialogTests
 		Answer<TransactionDetail>(delegate(TransactionDetail dialog)
 		{
 			Type(dialog, "Name", "Food");
+			Type(dialog, "Amount", "-70");
 			Menu(dialog, "Edit", "Cancel");
 		});
 		Tap(list, 1);
-		Assert.NotNull(SavedTransaction("Groceries"));
+		Assert.Equal(-55m, SavedTransaction("Groceries")["Amount"]);
 		Assert.Null(SavedTransaction("Food"));
 		view.Close();
 	}
@@ -261,10 +262,12 @@ public class DialogTests
 		Answer<AccountDetail>(delegate(AccountDetail dialog)
 		{
 			Type(dialog, "Name", "Amex");
+			Type(dialog, "projectedDays", "45");
 			Menu(dialog, "Edit", "Cancel");
 		});
 		Menu(view, "Account", "Settings");
 		Assert.Empty(Saved().DataSet.Tables["Account"].Select("Name='Amex'"));
+		Assert.Equal(10, Saved().DataSet.Tables["Account"].Select("Name='Visa'")[0]["projectedDays"]);
 
 		Answer<AccountDetail>(delegate(AccountDetail dialog)
 		{

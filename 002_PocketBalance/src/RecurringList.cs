@@ -61,6 +61,7 @@ namespace CALSANOR.PocketBalance
 
 				// edit an existing payment
 				DataRowView drv = (DataRowView)BindingContext[DataSource].Current;
+				drv.BeginEdit();
 				if (DetailForm.ShowDialog() == DialogResult.OK)
 				{
 					drv.EndEdit();

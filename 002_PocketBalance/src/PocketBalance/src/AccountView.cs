@@ -264,6 +264,7 @@ namespace CALSANOR.PocketBalance
 		{
 			DataRowView r = (DataRowView) BindingContext[accountList.DataSource].Current;
 			string acctid = account == null ? null : account.ID;
+			r.BeginEdit();
 			if (DetailForm.ShowDialog() == DialogResult.OK)
 			{
 				r.EndEdit();

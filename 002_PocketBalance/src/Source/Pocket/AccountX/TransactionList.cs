@@ -93,6 +93,7 @@ namespace CALSANOR.PocketBalance
 				BindingContext[DataSource].Position = SelectedIndex;
 				
 				DataRowView row = (DataRowView)BindingContext[DataSource].Current;
+				row.BeginEdit();
 				
 				if (DetailForm.ShowDialog() == DialogResult.OK)
 				{
