@@ -160,5 +160,21 @@ public class BankBalanceTests
 		item["holidayAdjust"] = 1;
 		group.OnChanged(true);
 		Assert.Equal(new DateTime(2026, 3, 9), Generated(group, "current", "recurringID='club'")[0]["Date"]);
+
+		// Monthly from Saturday 1 August, moved back to Friday; later runs keep to the 1st, and a deleted last occurrence is not made again.
+		DataRowView rent = AddRecurring(group, "rent", "Payment", new DateTime(2026, 8, 1));
+		rent["unit"] = "Month";
+		rent["holidayAdjust"] = -1;
+		rent["End"] = new DateTime(2026, 8, 15);
+		group.OnChanged(true);
+		rent["End"] = new DateTime(2026, 9, 15);
+		group.OnChanged(true);
+		DataView generated = Generated(group, "current", "recurringID='rent'");
+		Assert.Equal(new object[] { new DateTime(2026, 7, 31), new DateTime(2026, 9, 1) }, new[] { generated[0]["Date"], generated[1]["Date"] });
+		generated[1].Delete();
+		rent["End"] = new DateTime(2026, 10, 15);
+		group.OnChanged(true);
+		Assert.Equal(2, generated.Count);
+		Assert.Equal(new DateTime(2026, 10, 1), generated[1]["Date"]);
 	}
 }

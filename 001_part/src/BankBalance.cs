@@ -58,9 +58,23 @@ namespace CALSANOR.BankBalance
 		}
 		public object NextOccurs() {
 			Transaction t = Last;
+			object last = t != null ? (object) t.Date : row["lastOccurred"];
+			if (last is DateTime && row["Start"] != DBNull.Value) {
+				// where the last occurrence keeps to the schedule, go on from its scheduled date, not its holiday-adjusted one
+				DateTime next = (DateTime) row["Start"];
+				while (HolidayAdjust(next) < (DateTime) last) {
+					next = NextOccurs(next);
+				}
+				if (HolidayAdjust(next) == (DateTime) last) {
+					while (HolidayAdjust(next) <= (DateTime) last) {
+						next = NextOccurs(next);
+					}
+					return next;
+				}
+			}
 			if (t != null) {
 				return NextOccurs(t.Date);
-			} else if (row["Start"] != DBNull.Value) {
+			} else if (row["Start"] != DBNull.Value && row["lastOccurred"] == DBNull.Value) {
 				return row["Start"];
 			} else if (row["lastOccurred"] != DBNull.Value) {
 				return NextOccurs((DateTime)row["lastOccurred"]);
