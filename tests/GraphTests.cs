@@ -14,6 +14,7 @@ public class GraphTests
 		Assert.True(range.Contains(9.95f));
 		Assert.False(range.Contains(20.2f));
 		Assert.False(range.Contains(9.8f));
+		Assert.Equal(0f, new Range(5, 5).Scale(5));
 	}
 
 	[Fact]
@@ -41,5 +42,20 @@ public class GraphTests
 		IList points = series.ClosestPoints(new Point(0.1f, 0.1f), 0.05, 2);
 		Assert.Equal(new Point[] { nearer, near }, (Point[]) points);
 		Assert.Equal(3, series.ClosestPoints(new Point(0.1f, 0.1f), 0.05, 5).Count);
+	}
+
+	[Fact]
+	public void GraphPaintsAnEmptySeriesAndFollowsANewSize()
+	{
+		Graph graph = new Graph();
+		graph.Size = new System.Drawing.Size(240, 107);
+		graph.YAxis.Range = new Range(0, 10);
+		graph.DataSource = new Series[] { new Series(new Point[0]) };
+		ViewTests.Paint(graph);
+		Assert.Empty(graph.Scaled[0].Points);
+
+		graph.Size = new System.Drawing.Size(240, 150);
+		System.Drawing.Bitmap bitmap = ViewTests.Paint(graph);
+		Assert.Equal(System.Drawing.Color.RoyalBlue.ToArgb(), bitmap.GetPixel(100, 150 - 3).ToArgb());
 	}
 }

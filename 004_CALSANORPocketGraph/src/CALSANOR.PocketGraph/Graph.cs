@@ -60,7 +60,7 @@ namespace CALSANOR.PocketGraph
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			if (bitmap == null) bitmap = new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
+			if (bitmap == null || bitmap.Size != this.ClientSize) bitmap = new Bitmap(this.ClientSize.Width, this.ClientSize.Height);
 			Graphics graphics = Graphics.FromImage(bitmap);
 			try
 			{
@@ -82,8 +82,8 @@ namespace CALSANOR.PocketGraph
 						Series series = dataSource[i];
 						if (series != null)
 						{
-							if (!xAxis.AutoSize) series.Range.X = xAxis.Range;
-							if (!yAxis.AutoSize) series.Range.Y = yAxis.Range;
+							if (!xAxis.AutoSize && series.Range != null) series.Range.X = xAxis.Range;
+							if (!yAxis.AutoSize && series.Range != null) series.Range.Y = yAxis.Range;
 							scaled[i] = new Series(series.ScalePoints(), series.Color);
 							this.DrawBarGraph(graphics, scaled[i], rect);
 						}

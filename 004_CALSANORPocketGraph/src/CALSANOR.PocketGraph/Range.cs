@@ -27,7 +27,7 @@ namespace CALSANOR.PocketGraph
 			return (value >= min - offset) && (value <= max + offset);
 		}
 
-		public float Scale(float value) { return (value - min) / (max - min); }
+		public float Scale(float value) { return max == min ? 0 : (value - min) / (max - min); }
 
 		public float Unscale(float value) { return min + value * (max - min); }
 
