@@ -160,6 +160,11 @@ public class DialogTests
 		Assert.Equal(2000m, count["Balance"]);
 		Assert.Equal(2000m - (decimal) rows[i - 1]["Balance"], count["Amount"]);
 		Assert.Empty(said);
+
+		int saved = Saved().Rows.Count;
+		Answer<TransactionDetail>(delegate(TransactionDetail dialog) { Menu(dialog, "Edit", "Delete"); });
+		Menu(view, "New", "Transaction");
+		Assert.Equal(saved, Saved().Rows.Count);
 		view.Close();
 	}
 
@@ -231,6 +236,17 @@ public class DialogTests
 		Answer<RecurringDetail>(delegate(RecurringDetail dialog) { Menu(dialog, "Edit", "Delete"); });
 		Tap(list, row);
 		Assert.Empty(Saved().Select("Name='Gym'"));
+
+		int items = Saved().DataSet.Tables["Recurring"].Rows.Count;
+		Answer<RecurringDetail>(delegate(RecurringDetail dialog) { Menu(dialog, "Edit", "Delete"); });
+		Menu(view, "New", "Recurring");
+		Assert.Equal(items, Saved().DataSet.Tables["Recurring"].Rows.Count);
+
+		bool opened = false;
+		EventHandler below = Answer<RecurringDetail>(delegate(RecurringDetail dialog) { opened = true; Menu(dialog, "Edit", "Cancel"); });
+		Tap(list, ((DataView) list.DataSource).Count + 2);
+		Application.Idle -= below;
+		Assert.False(opened);
 		view.Close();
 	}
 
@@ -279,6 +295,16 @@ public class DialogTests
 		Assert.Contains("Please enter a valid amount", said);
 		visa = Saved().DataSet.Tables["Account"].Select("Name='Visa card'")[0];
 		Assert.Equal(-500m, visa["minBalance"]);
+
+		Answer<AccountDetail>(delegate(AccountDetail dialog)
+		{
+			Menu(dialog, "Edit", "Delete");
+			dialog.DialogResult = DialogResult.Cancel;
+		});
+		Menu(view, "New", "Account");
+		Assert.Equal(3, Saved().DataSet.Tables["Account"].Rows.Count);
+		box.SelectedIndex = box.FindStringExact("Visa card");
+		Application.DoEvents();
 
 		Answer<AccountDetail>(delegate(AccountDetail dialog) { Menu(dialog, "Edit", "Delete"); });
 		Menu(view, "Account", "Settings");

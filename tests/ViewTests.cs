@@ -81,6 +81,14 @@ public class ViewTests
 			Assert.Equal("savings", row["accountID"]);
 		}
 		view.Close();
+
+		// Its menus, tapped while the data is still loading, do nothing.
+		AccountView loading = new AccountView(DateTime.Now);
+		DialogTests.Menu(loading, "New", "Account");
+		DialogTests.Menu(loading, "New", "Transaction");
+		DialogTests.Menu(loading, "New", "Recurring");
+		DialogTests.Menu(loading, "Account", "Settings");
+		loading.Dispose();
 	}
 
 	[Fact]
@@ -102,6 +110,25 @@ public class ViewTests
 			Transaction t = new Transaction(list.Account, view[i]);
 			Assert.Equal(colours[Array.IndexOf(types, t.Type)], NearestInk(bitmap, new Rectangle(62, i * list.RowHeight, 90, list.RowHeight), colours));
 		}
+
+		// A row pressed low in the list is highlighted where it was pressed.
+		DialogTests.Mouse(list, "OnMouseDown", MouseButtons.Left, 6 * list.RowHeight + 1);
+		bitmap = Paint(list);
+		Assert.Equal(6, list.SelectedIndex);
+		Assert.Equal(list.SelectedColor.ToArgb(), bitmap.GetPixel(156, 6 * list.RowHeight + 1).ToArgb());
+		Assert.NotEqual(list.SelectedColor.ToArgb(), bitmap.GetPixel(156, 7 * list.RowHeight + 1).ToArgb());
+
+		// Made taller after it was painted, it paints the rows that now fit.
+		list.Size = new Size(240, 200);
+		bitmap = Paint(list);
+		Transaction tenth = new Transaction(list.Account, view[10]);
+		Assert.Equal(colours[Array.IndexOf(types, tenth.Type)], NearestInk(bitmap, new Rectangle(62, 10 * list.RowHeight, 90, list.RowHeight), colours));
+
+		// A long history: the row of today is scrolled into view before the list is first painted.
+		for (int i = 0; i < 150; i++) group.GetAccount("savings").AddTransaction(new DateTime(2025, 1, 1).AddDays(i), "Interest");
+		list = Find<TransactionList>(Detail(group, "savings"));
+		Assert.True(list.SelectedIndex > 150);
+		Assert.Equal(list.SelectedIndex - list.Height / list.RowHeight / 2, Find<VScrollBar>(list).Value);
 	}
 
 	static Color NearestInk(Bitmap bitmap, Rectangle band, Color[] colours)

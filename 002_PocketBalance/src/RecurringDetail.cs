@@ -349,8 +349,9 @@ namespace CALSANOR.PocketBalance
 
 		private void deleteMenu_Click(object sender, EventArgs e)
 		{
+			DataRowView row = (DataRowView)BindingContext[DataSource].Current;
 			BindingContext[DataSource].CancelCurrentEdit();
-			((DataRowView)BindingContext[DataSource].Current).Delete();
+			if (row.Row.RowState != DataRowState.Detached) row.Delete();
 			Close();
 		}
 

@@ -321,9 +321,10 @@ namespace CALSANOR.PocketBalance
 		private void deleteMenu_Click(object sender, EventArgs e)
 		{
 			DialogResult = DialogResult.None;
-			Close();
+			DataRowView row = (DataRowView) BindingContext[DataSource].Current;
 			BindingContext[DataSource].CancelCurrentEdit();
-			((DataRowView) BindingContext[DataSource].Current).Delete();
+			if (row.Row.RowState != DataRowState.Detached) row.Delete();
+			Close();
 		}
 
 		private void TransactionDetail_Load(object sender, EventArgs e)

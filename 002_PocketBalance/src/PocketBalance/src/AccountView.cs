@@ -220,11 +220,13 @@ namespace CALSANOR.PocketBalance
 
 		private void newTransaction_Click(object sender, EventArgs e)
 		{
+			if (account == null) return;
 			GetAccountDetail(account).AddTransaction();
 		}
 
 		private void newRecurring_Click(object sender, EventArgs e)
 		{
+			if (account == null) return;
 			GetAccountDetail(account).AddRecurring();
 		}
 
@@ -262,6 +264,7 @@ namespace CALSANOR.PocketBalance
 
 		private void settingsMenu_Click(object sender, EventArgs e)
 		{
+			if (accountList.DataSource == null) return;
 			DataRowView r = (DataRowView) BindingContext[accountList.DataSource].Current;
 			string acctid = account == null ? null : account.ID;
 			r.BeginEdit();
@@ -288,6 +291,7 @@ namespace CALSANOR.PocketBalance
 
 		private void newAccount_Click(object sender, EventArgs e)
 		{
+			if (accountList.DataSource == null) return;
 			BindingContext[accountList.DataSource].AddNew();
 			DataRowView r = (DataRowView) BindingContext[accountList.DataSource].Current;
 			r["id"] = PocketGuid.PocketGuid.NewGuid();

@@ -88,6 +88,7 @@ namespace CALSANOR.PocketControls
 
         public void EnsureVisible(int rowIndex)
         {
+            this.SetScrollBar();
             this.vScrollBar.Value = Math.Max(0, rowIndex - (this.Height / this.rowHeight / 2));
         }
 
@@ -109,7 +110,7 @@ namespace CALSANOR.PocketControls
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            if (this.bitmap == null)
+            if (this.bitmap == null || this.bitmap.Size != this.Size)
             {
                 this.bitmap = new Bitmap(this.Width, this.Height);
             }
@@ -184,7 +185,7 @@ namespace CALSANOR.PocketControls
                         left += column.Width + 1;
                     }
 
-                    top += realWidth;
+                    top += this.rowHeight;
 
                     if (top >= this.Height)
                     {
@@ -250,6 +251,11 @@ namespace CALSANOR.PocketControls
 
             this.vScrollBar.Location = new Point(this.Width - this.vScrollBar.Width + 1, 0);
             this.vScrollBar.Size = new Size(this.vScrollBar.Width, Height);
+
+            if (this.columns != null)
+            {
+                foreach (ListColumn column in this.columns) column.region = null;
+            }
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
@@ -258,7 +264,8 @@ namespace CALSANOR.PocketControls
             // if down on a item, make it selected
             if (e.X < this.vScrollBar.Left)
             {
-                this.SelectedIndex = this.topIndex + e.Y / this.rowHeight;
+                int index = this.topIndex + e.Y / this.rowHeight;
+                this.SelectedIndex = (this.dataSource is IList && index < ((IList)this.dataSource).Count) ? index : -1;
                 this.Refresh();
             }
 
