@@ -110,7 +110,7 @@ namespace CALSANOR.PocketControls
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            if (this.bitmap == null || this.bitmap.Size != this.Size)
+            if (this.bitmap == null)
             {
                 this.bitmap = new Bitmap(this.Width, this.Height);
             }
@@ -153,13 +153,11 @@ namespace CALSANOR.PocketControls
                 IList list = (IList)this.dataSource;
 
                 int top = 0;
-                int realWidth = 0;
                 for (int i = this.topIndex; i < list.Count; i++)
                 {
                     object row = list[i];
 
                     int left = 2;
-                    realWidth = 0;
 
                     foreach (ListColumn column in this.columns)
                     {
@@ -180,7 +178,7 @@ namespace CALSANOR.PocketControls
                             graphics.FillRectangle(this.selectedBrush, new Rectangle(left, top, column.Width, this.rowHeight));
                         }
 
-                        realWidth = Math.Max(realWidth, PaintItem(row, column, graphics, new Point(left, top), this.Font, brush));
+                        PaintItem(row, column, graphics, new Point(left, top), this.Font, brush);
 
                         left += column.Width + 1;
                     }
@@ -252,6 +250,7 @@ namespace CALSANOR.PocketControls
             this.vScrollBar.Location = new Point(this.Width - this.vScrollBar.Width + 1, 0);
             this.vScrollBar.Size = new Size(this.vScrollBar.Width, Height);
 
+            this.bitmap = null;
             if (this.columns != null)
             {
                 foreach (ListColumn column in this.columns) column.region = null;
