@@ -227,7 +227,7 @@ namespace CALSANOR.PocketBalance
 			this.Controls.Add(this.label2);
 			this.Menu = this.menu;
 			this.Text = "Account";
-			this.Load += new System.EventHandler(TransactionDetail_Load);
+			this.Load += new System.EventHandler(AccountDetail_Load);
 		}
 
 		protected NameValue[] Types
@@ -327,7 +327,7 @@ namespace CALSANOR.PocketBalance
 			Close();
 		}
 
-		private void TransactionDetail_Load(object sender, EventArgs e)
+		private void AccountDetail_Load(object sender, EventArgs e)
 		{
 			name.Focus();
 		}

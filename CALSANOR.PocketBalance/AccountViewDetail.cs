@@ -89,7 +89,7 @@ namespace CALSANOR.PocketBalance
             recurringPage.Text = "Recurring";
 
             // 
-            // Registration
+            // AccountViewDetail
             // 
             this.Controls.Add( tabControl );
         }

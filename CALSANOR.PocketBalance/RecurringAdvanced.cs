@@ -150,7 +150,7 @@ namespace CALSANOR.PocketBalance
             this.label1.Text = "Minimum";
             this.label1.TextAlign = System.Drawing.ContentAlignment.TopRight;
             // 
-            // Registration
+            // RecurringAdvanced
             // 
             this.Controls.Add(this.minimum);
             this.Controls.Add(this.label1);

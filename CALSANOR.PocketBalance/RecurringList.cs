@@ -6,8 +6,6 @@ using CALSANOR.BankBalance;
 using CALSANOR.PocketControls;
 using CALSANOR.PocketGuid;
 
-using PGuid = CALSANOR.PocketGuid.PocketGuid;
-
 namespace CALSANOR.PocketBalance
 {
 	public class RecurringList : DetailList
@@ -99,7 +97,7 @@ namespace CALSANOR.PocketBalance
 			BindingContext[DataSource].AddNew();
 			DataRowView drv = (DataRowView)BindingContext[DataSource].Current;
 
-			drv["id"] = PGuid.NewGuid();
+			drv["id"] = PocketGuid.PocketGuid.NewGuid();
 			if (DetailForm.ShowDialog() == DialogResult.OK)
 			{
 				drv.EndEdit();

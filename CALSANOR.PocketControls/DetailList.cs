@@ -25,7 +25,7 @@ namespace CALSANOR.PocketControls
         #endregion
 
 
-        #region Contructors
+        #region Constructors
 
         public DetailList()
         {

@@ -70,17 +70,17 @@ namespace CALSANOR.PocketGraph
                 public IList ClosestPoints(Point target, double tolerance, int maxSize)
                 {
                         /* Create a distance-mapped arraylist of all points in this series. */
-                        ArrayList xpoints = new ArrayList(points.Count);
+                        ArrayList distances = new ArrayList(points.Count);
                         foreach (Point point in points)
                         {
                                 Distance d = new Distance(point, target);
-                                if (d.distance <= tolerance) xpoints.Add(d);
+                                if (d.distance <= tolerance) distances.Add(d);
                         }
-                        xpoints.Sort();
+                        distances.Sort();
 
                         /* Create a smaller array of the closest points. */
-                        ArrayList results = new ArrayList(Math.Min(xpoints.Count, maxSize));
-                        for (int i = 0; i < results.Capacity; i++) results.Add(((Distance) xpoints[i]).point);
+                        ArrayList results = new ArrayList(Math.Min(distances.Count, maxSize));
+                        for (int i = 0; i < results.Capacity; i++) results.Add(((Distance) distances[i]).point);
 
                         return (Point[]) results.ToArray(typeof(Point));
                 }
