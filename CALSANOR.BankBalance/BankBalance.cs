@@ -513,7 +513,7 @@ namespace CALSANOR.BankBalance
 				if (!(balance is decimal)) {
 					break;
 				}
-				balancecache[transaction.Account.ID] = transaction.Balance;
+				balancecache[transaction.Account.ID] = balance;
 			}
 			for (; n < trans.Count; n++) {
 				Transaction transaction = GetTransaction(trans[n]);
@@ -551,11 +551,11 @@ namespace CALSANOR.BankBalance
 		}
 		public Transaction GetLinkedTransaction(DataRowView trans) {
 			DataRow linked = trans.Row.GetParentRow("LinkedTransaction");
-			return (linked != null) ? new Transaction(GetAccount((string) ((DataRow) linked.GetParentRow("Account_Transaction"))["id"]), GetRow("Transaction", linked["id"])) : null;
+			return (linked != null) ? new Transaction(GetAccount((string) linked.GetParentRow("Account_Transaction")["id"]), GetRow("Transaction", linked["id"])) : null;
 		}
 		public Recurring GetTransactionRecurring(DataRowView trans) {
 			DataRow recurringTransactionRow = trans.Row.GetParentRow("RecurringTransaction");
-			return (recurringTransactionRow != null) ? new Recurring(GetAccount((((DataRow) recurringTransactionRow.GetParentRow("Account_Recurring"))["id"])), GetRow("Recurring", recurringTransactionRow["id"])) : null;
+			return (recurringTransactionRow != null) ? new Recurring(GetAccount(recurringTransactionRow.GetParentRow("Account_Recurring")["id"]), GetRow("Recurring", recurringTransactionRow["id"])) : null;
 		}
 	}
 }

@@ -167,7 +167,7 @@ namespace CALSANOR.PocketBalance
 
             return new Series[]
                 {
-                    new Series((System.Collections.IList)list),
+                    new Series(list),
                     new Series(new CALSANOR.PocketGraph.Point[2] { new CALSANOR.PocketGraph.Point(DateValue(start), 0), new CALSANOR.PocketGraph.Point(DateValue(until), 0) }, Color.RoyalBlue)
                };
         }

@@ -21,7 +21,7 @@ namespace CALSANOR.PocketBalance
 			this.Font = new System.Drawing.Font(Font.Name, 8f, Font.Style);
 
 			Columns =
-				new CALSANOR.PocketControls.ListColumn[] {
+				new ListColumn[] {
 													new ListColumn("Last", "LastOccurred",
 													new ConvertEventHandler(DateFormat), 60, HorizontalAlignment.Left),
 			new ListColumn("Name", "Name", 90),

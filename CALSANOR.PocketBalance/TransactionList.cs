@@ -128,9 +128,9 @@ namespace CALSANOR.PocketBalance
 			
 			DataRowView oldRow = manager.Count > 0 ? manager.Current as DataRowView : null;
 			
-			DetailForm.BindingContext[DataSource].AddNew();
+			manager.AddNew();
 
-			DataRowView newRow = (DataRowView)DetailForm.BindingContext[DataSource].Current;
+			DataRowView newRow = (DataRowView)manager.Current;
 			
 			newRow["id"] = PocketGuid.PocketGuid.NewGuid();
 			

@@ -237,7 +237,7 @@ namespace CALSANOR.PocketControls
 
                 returnValue = (int)size.Height;
 
-                graphics.DrawString(text, font, brush, (float)location.X, (float)location.Y);
+                graphics.DrawString(text, font, brush, location.X, location.Y);
             }
 
             return returnValue;
@@ -302,7 +302,7 @@ namespace CALSANOR.PocketControls
                 if (this.vScrollBar.Maximum != max)
                 {
                     this.vScrollBar.Minimum = 0;
-                    this.vScrollBar.Maximum = Math.Max(0, list.Count - 1);
+                    this.vScrollBar.Maximum = max;
                     this.vScrollBar.LargeChange = this.Height / this.RowHeight - 1;
                 }
             }
