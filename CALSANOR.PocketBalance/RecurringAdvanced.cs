@@ -39,7 +39,7 @@ namespace CALSANOR.PocketBalance
             {
                 dataSource = value;
                 endDate.DataBindings.Clear();
-                endDate.DataBindings.Add(BindDate("Text", value, "end"));
+                endDate.DataBindings.Add(BindDate("Text", value, "End"));
 
                 DataView view = (DataView)value;
                 DataTable table = view.Table.DataSet.Tables["Account"];

@@ -55,10 +55,10 @@ namespace CALSANOR.PocketBalance
 				amount.DataBindings.Add(BindAmount("Text", "Amount"));
 				
 				startDate.DataBindings.Clear();
-				startDate.DataBindings.Add(BindDate("Text", "start"));
+				startDate.DataBindings.Add(BindDate("Text", "Start"));
 
 				lastOccurred.DataBindings.Clear();
-				lastOccurred.DataBindings.Add(BindDate("Text", "LastOccurred"));
+				lastOccurred.DataBindings.Add(BindDate("Text", "lastOccurred"));
 			}
 
 		}

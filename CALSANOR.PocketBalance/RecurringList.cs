@@ -22,7 +22,7 @@ namespace CALSANOR.PocketBalance
 
 			Columns =
 				new ListColumn[] {
-													new ListColumn("Last", "LastOccurred",
+													new ListColumn("Last", "lastOccurred",
 													new ConvertEventHandler(DateFormat), 60, HorizontalAlignment.Left),
 			new ListColumn("Name", "Name", 90),
 													new ListColumn("Amount", "Amount", 
